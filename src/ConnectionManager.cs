@@ -5,8 +5,6 @@ using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Net.Sockets;
-using UnityEngine.Networking;
-using UnityEngine.CrossPlatformInput;
 using System.Net;
 using System.Text;
 /// <summary>

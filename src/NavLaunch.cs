@@ -1,6 +1,5 @@
 using CnControls;
 using ROSBridgeLib;
-using ROSBridgeLib.actionlib;
 using ROSBridgeLib.geometry_msgs;
 using UnityEngine;
 public class NavLaunch : BaseLaunch
