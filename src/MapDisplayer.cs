@@ -6,6 +6,7 @@ public class MapDisplayer : MonoBehaviour
 {
     private ROSBridgeSubscriber mapSubscriber;
     private ROSBridgeWebSocketConnection ros = null;
+    public string ip = "192.168.1.38";
     public RawImage mapImage;
     private Texture2D texture;
     private int[,] mapData;
@@ -63,7 +64,7 @@ public class MapDisplayer : MonoBehaviour
     public void Connect()
     {
         // Establish a connection and add subscribers 
-        ros = new ROSBridgeWebSocketConnection("ws://192.168.1.38", 9090);
+        ros = new ROSBridgeWebSocketConnection("ws://" + ip, 9090);
         ros.AddSubscriber(typeof(MapSuscribler));
         ros.Connect();
     }

@@ -38,10 +38,11 @@ public class MapSubscriber : BaseSubscriber
         {
             for (int i = 0; i < colorsOnMap.Length; i++)
             {
-                // Existing pixels are painted as unknown while the texture itself is kept; the
-                // next map rewrites them.
+                // The texture is kept and painted unknown; the next map rewrites it.
                 colorsOnMap[i] = unknowColor;
             }
+            mapTexture.SetPixels32(colorsOnMap);
+            mapTexture.Apply(false);
         }
     }
     override public ROSBridgeMsg Parse(JSONNode msg)

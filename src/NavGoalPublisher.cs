@@ -6,8 +6,19 @@ using ROSBridgeLib.geometry_msgs;
 public class NavGoalPublisher : BasePublisher {
     // Use this for initialization
     void Start () {
-        topic = "move_base_simple/goal";
-        messageType = "geometry_msgs/PoseStamped";
+        topic = GetMessageTopic();
+        messageType = GetMessageType();
+    }
+    /// <summary>
+    /// Read by ROSBridgeWebSocketConnection from the type given to AddPublisher.
+    /// </summary>
+    public static string GetMessageTopic()
+    {
+        return "move_base_simple/goal";
+    }
+    public static string GetMessageType()
+    {
+        return "geometry_msgs/PoseStamped";
     }
 	
     public PoseStampedMsg PackageMsg(Vector3 position,Quaternion rotation)

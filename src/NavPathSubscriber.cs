@@ -14,8 +14,8 @@ public class NavPathSubscriber : BaseSubscriber
     // Use this for initialization
     void Start()
     {
-        topic = "move_base/NavfnROS/plan";
-        messageType = "nav_msgs/Path";
+        topic = GetMessageTopic();
+        messageType = GetMessageType();
         navPath = GetComponent<LineRenderer>();
     }
     public override void OnReset()
@@ -39,6 +39,36 @@ public class NavPathSubscriber : BaseSubscriber
                 inNav = false;
             }
         }
+    }
+    /// <summary>
+    /// Read by ROSBridgeWebSocketConnection from the type given to AddSubscriber.
+    /// </summary>
+    public static string GetMessageTopic()
+    {
+        return "move_base/NavfnROS/plan";
+    }
+    public static string GetMessageType()
+    {
+        return "nav_msgs/Path";
+    }
+    public static ROSBridgeMsg ParseMessage(JSONNode msg)
+    {
+        return new PathMsg(msg);
+    }
+    /// <summary>
+    /// Hands a path from a RosConnector's connection to the scene's RosConnector, as
+    /// MapSuscribler hands on the map.
+    /// </summary>
+    public static void CallBack(ROSBridgeMsg msg)
+    {
+        GameObject go = GameObject.Find("RosConnector");
+        RosConnector connector = go ? go.GetComponentInChildren<RosConnector>() : null;
+        if (connector == null)
+        {
+            Debug.LogError("Can't find RosConnector, There must be a RosConnector in senese");
+            return;
+        }
+        connector.OnNavPathReceived((PathMsg)msg);
     }
     override public ROSBridgeMsg Parse(JSONNode msg)
     {

@@ -44,7 +44,6 @@ public class RobotPoseSubscribiler2 : ROSBridgeSubscriber
                 return;
             }
         }
-        // The handler this message is passed to is currently empty.
         connector.OnGetRobotPoseStamped((PoseStampedMsg)msg);
     }
 

@@ -11,7 +11,7 @@ public class RosConnector : MonoBehaviour
 
     public string ip = "192.168.1.38";
     public int port = 9090;
-    public Map2D map2d;
+    public MapSubscriber map2d;
     public Transform robot,target;
     public LineRenderer navPath;
     public Frame[] frames;
@@ -91,6 +91,7 @@ public class RosConnector : MonoBehaviour
         conn.AddSubscriber(typeof(MapSuscribler));
         conn.AddSubscriber(typeof(NavPathSubscriber));
         conn.AddSubscriber(typeof(TransformsSubscriber));
+        conn.AddSubscriber(typeof(RobotPoseSubscribiler2));
         conn.AddPublisher(typeof(NavGoalPublisher));
         conn.onConnnect += OnConnect;
         conn.onError += OnError;
@@ -108,18 +109,20 @@ public class RosConnector : MonoBehaviour
     {
         if(conn!=null)
         {
-            // Builds the goal message and moves the target marker. The message is not published
-            // from here.
+            // Builds the goal message, moves the target marker and publishes the goal.
             PoseStampedMsg msg = new PoseStampedMsg();
             msg.pose.position.FromVector3(position);
             msg.pose.orientation.FromQuaternion(rotation);
             msg.header._frame_id = "/map";
             target.localPosition = msg.pose.position.ToVector3();
             target.localRotation = rotation;
+            conn.Publish(NavGoalPublisher.GetMessageTopic(), msg);
         }
     }
     public void OnGetRobotPoseStamped(PoseStampedMsg poseStamped)
     {
+        robot.localPosition = poseStamped.pose.position.ToVector3();
+        robot.localRotation = poseStamped.pose.orientation.ToQuaternion();
     }
     public void OnGetMap(OccupancyGrid map)
     {

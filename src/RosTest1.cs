@@ -8,6 +8,7 @@ public class RosTest1 : MonoBehaviour
 {
 
     ROSBridgeWebSocketConnection ros = null;
+    public string ip = "192.168.1.38";
     ROSBridgeSubscriber odomSubscriber;
     SimpleJoystick joystick;
 
@@ -24,7 +25,7 @@ public class RosTest1 : MonoBehaviour
     private void Connect()
     {
         // Establish a connection and add subscribers 
-        ros = new ROSBridgeWebSocketConnection("ws://192.168.1.38", 9090);
+        ros = new ROSBridgeWebSocketConnection("ws://" + ip, 9090);
 
         ros.AddPublisher(typeof(TeleopPublisher));
 

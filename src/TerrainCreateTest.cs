@@ -6,6 +6,7 @@ using UnityEngine;
 public class TerrainCreateTest : MonoBehaviour
 {
     public Terrain mapTerrain;
+    public string ip = "192.168.1.38";
 
     private int[,] cacheMap;
     /// <summary>
@@ -43,6 +44,10 @@ public class TerrainCreateTest : MonoBehaviour
         {
             UpdateMap();
         }
+        if (ros != null)
+        {
+            ros.Render();
+        }
     }
 
     private void UpdateMap()
@@ -76,7 +81,7 @@ public class TerrainCreateTest : MonoBehaviour
     public void Connect()
     {
         // Establish a connection and add subscribers 
-        ros = new ROSBridgeWebSocketConnection("ws://192.168.1.38", 9090);
+        ros = new ROSBridgeWebSocketConnection("ws://" + ip, 9090);
         ros.AddSubscriber(typeof(MapSuscribler));
         ros.Connect();
     }

@@ -1,0 +1,6 @@
+sleep 8
+{"op": "publish", "topic": "map", "msg": {"info": {"resolution": 0.5, "width": 4, "height": 4, "origin": {"position": {"x": -1, "y": -1, "z": 0}, "orientation": {"x": 0, "y": 0, "z": 0, "w": 1}}}, "data": [0, 0, 0, 0, 0, 100, 100, 0, 0, 0, 0, 0, -1, -1, -1, -1]}}
+{"op": "publish", "topic": "robot_pose", "msg": {"header": {"frame_id": "map"}, "pose": {"position": {"x": 0.5, "y": 0, "z": 0}, "orientation": {"x": 0, "y": 0, "z": 0, "w": 1}}}}
+{"op": "publish", "topic": "move_base_simple/goal", "msg": {"header": {"frame_id": "map"}, "pose": {"position": {"x": 0, "y": 0.5, "z": 0}, "orientation": {"x": 0, "y": 0, "z": 0.7071068, "w": 0.7071068}}}}
+{"op": "publish", "topic": "move_base/NavfnROS/plan", "msg": {"poses": [{"header": {"frame_id": "map"}, "pose": {"position": {"x": 0.5, "y": 0, "z": 0}, "orientation": {"x": 0, "y": 0, "z": 0, "w": 1}}}, {"header": {"frame_id": "map"}, "pose": {"position": {"x": 0.5, "y": 0.5, "z": 0}, "orientation": {"x": 0, "y": 0, "z": 0, "w": 1}}}, {"header": {"frame_id": "map"}, "pose": {"position": {"x": 0, "y": 0.5, "z": 0}, "orientation": {"x": 0, "y": 0, "z": 0, "w": 1}}}]}}
+{"op": "publish", "topic": "tf", "msg": {"transforms": [{"header": {"frame_id": "map"}, "child_frame_id": "odom", "transform": {"translation": {"x": 1, "y": 2, "z": 0}, "rotation": {"x": 0, "y": 0, "z": 0, "w": 1}}}]}}
