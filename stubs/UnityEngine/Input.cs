@@ -17,7 +17,6 @@ namespace UnityEngine
     /// <summary>One finger on the screen, in pixels.</summary>
     public struct Touch
     {
-        public int fingerId;
         public TouchPhase phase;
         public Vector2 position, deltaPosition;
     }
