@@ -31,11 +31,6 @@ namespace SimpleJSON
             }
         }
 
-        /// <summary>The i-th child of an array or object, or null when out of range.</summary>
-        public JSONNode this[int i] => i >= 0 && i < Count ? children[i] : null;
-
-        public int Count => children == null ? 0 : children.Count;
-
         /// <summary>The text of a string or literal; the JSON of an object or array.</summary>
         public string Value => children == null ? text : ToString();
 
