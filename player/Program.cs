@@ -212,7 +212,7 @@ public static class Program
                 {
                     Texture2D texture = sprite.sprite.texture;
                     line += " " + texture.width + "x" + texture.height + string.Concat(texture.GetPixels32()
-                        .GroupBy(c => c).Select(g => " " + g.Key + ":" + g.Count()));
+                        .GroupBy(c => c).Select(g => " " + g.Key + ":" + g.Count())) + " texture #" + texture.GetInstanceID();
                 }
             }
             LineRenderer path = go.GetComponent<LineRenderer>();

@@ -173,6 +173,9 @@ public class BaseLaunch : MonoBehaviour
     public void Connect()
     {
         Debug.Log("Connecting to ROS...");
+        // Each attempt replaces the sockets, so the previous ones are closed first.
+        if (websocket != null) websocket.Close();
+        if (udpsocket != null) udpsocket.Close();
         // Only the websocket open event sets connected; the UDP socket below does not confirm the
         // link.
         websocket = new WebSocket("ws://" + address + ":" + websocketport);
@@ -243,23 +246,28 @@ public class BaseLaunch : MonoBehaviour
             //Get subscribed by topic name.
             string topic = s.Substring(0, splitIndex);
             List<string> messageQueue;
-            //If the incoming message queue has been created before, we just use the old one.
-            if (incomingMessages.ContainsKey(topic))
+            // The websocket and UDP threads both land here, so the check and the add are one step.
+            lock (incomingMessages)
             {
-                messageQueue = (List<string>)incomingMessages[topic];
-            }
-            else
-            {
-                //Create new incoming message queue for topic only if there does'nt has one.
-                messageQueue = new List<string>();
-                incomingMessages.Add(topic, messageQueue);
-                Thread parsethread = new Thread(ParseMsg);
-                parseThreads.Add(parsethread);
-                var thissubscriber = GetSubscriber(topic);
-                // GetSubscriber matches the head "{\"topic\": \"name\"", so an unmatched key
-                // yields null here.
-                float parseinterval = thissubscriber.minProcessIntervalMillSeconds;
-                parsethread.Start(new object[] { topic, parseinterval });
+                //If the incoming message queue has been created before, we just use the old one.
+                if (incomingMessages.ContainsKey(topic))
+                {
+                    messageQueue = (List<string>)incomingMessages[topic];
+                }
+                else
+                {
+                    // GetSubscriber matches the head "{\"topic\": \"name\"", so a message that
+                    // matches no subscriber, such as a status reply, is dropped.
+                    var thissubscriber = GetSubscriber(topic);
+                    if (thissubscriber == null) return;
+                    //Create new incoming message queue for topic only if there does'nt has one.
+                    messageQueue = new List<string>();
+                    incomingMessages.Add(topic, messageQueue);
+                    Thread parsethread = new Thread(ParseMsg);
+                    parseThreads.Add(parsethread);
+                    float parseinterval = thissubscriber.minProcessIntervalMillSeconds;
+                    parsethread.Start(new object[] { topic, parseinterval });
+                }
             }
             lock (messageQueue)
             {
@@ -448,9 +456,9 @@ public class BaseLaunch : MonoBehaviour
             OnConnectChange(connected);
             lastConnected = connected;
         }
-        if (!connected) return;
-        // performanceInfo can be used unguarded only because the connected check above ran after
-        // OnConnectChange created it.
+        // lastConnected, not connected: a connect seen only after the check above has not yet
+        // created performanceInfo.
+        if (!lastConnected) return;
         lock (performanceInfo)
         {
             performanceInfo.Remove("UpdateParseredMessge");

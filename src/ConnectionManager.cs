@@ -39,6 +39,8 @@ public class ConnectionManager : MonoBehaviour {
         {
             beaconThread.Abort();
         }
+        // Frees the fixed port for the next start.
+        if (udp != null) udp.Close();
     }
 
     void Update()

@@ -64,6 +64,7 @@ public class MapDisplayer : MonoBehaviour
     public void Connect()
     {
         // Establish a connection and add subscribers 
+        if (ros != null) ros.Disconnect();
         ros = new ROSBridgeWebSocketConnection("ws://" + ip, 9090);
         ros.AddSubscriber(typeof(MapSuscribler));
         ros.Connect();

@@ -16,8 +16,8 @@ public class MapSubscriber : BaseSubscriber
     [SerializeField]
     private UnityEvent OnFirstGetMap;
     /// <summary>
-    /// The texture is rebuilt only when either dimension grows; a smaller map reuses the larger
-    /// buffer.
+    /// The texture is rebuilt after a reset and when either dimension grows; a smaller map reuses
+    /// the larger buffer.
     /// </summary>
     int lastmapWidth = 0;
     int lastmapheight = 0;
@@ -38,7 +38,7 @@ public class MapSubscriber : BaseSubscriber
         {
             for (int i = 0; i < colorsOnMap.Length; i++)
             {
-                // The texture is kept and painted unknown; the next map rewrites it.
+                // The texture is kept and painted unknown until the next map replaces it.
                 colorsOnMap[i] = unknowColor;
             }
             mapTexture.SetPixels32(colorsOnMap);
@@ -104,7 +104,7 @@ public class MapSubscriber : BaseSubscriber
         // Captured before InitializeMap so the first-map event fires only on the transition to
         // initialized.
         bool lastMapInitilized = mapInitilized;
-        if (lastmapWidth < map.width || lastmapheight < map.height)
+        if (!mapInitilized || lastmapWidth < map.width || lastmapheight < map.height)
         {
             InitializeMap(map);
         }
@@ -133,6 +133,8 @@ public class MapSubscriber : BaseSubscriber
     void InitializeMap(OccupancyGrid map)
     {
         mapInitilized = true;
+        lastmapWidth = map.width;
+        lastmapheight = map.height;
         // Buffer length must equal the texture's pixel count for SetPixels32.
         colorsOnMap = new Color32[map.width * map.height];
         mapTexture = new Texture2D(map.width, map.height);

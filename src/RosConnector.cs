@@ -85,8 +85,9 @@ public class RosConnector : MonoBehaviour
     }
     public void Connect()
     {
-        // Each Connect builds a new connection and subscribes the handlers again; the previous
-        // connection is not disconnected here.
+        // Each Connect builds a new connection and subscribes the handlers again, after the
+        // previous connection is disconnected.
+        Disconnect();
         conn = new ROSBridgeWebSocketConnection("ws://" + ip, port);
         conn.AddSubscriber(typeof(MapSuscribler));
         conn.AddSubscriber(typeof(NavPathSubscriber));

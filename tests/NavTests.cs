@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
@@ -68,6 +69,12 @@ public class NavTests
             Assert.Contains("(0, 0, 0, 255):1", cells);
             // The first map aims the camera at the robot.
             player.Expect("show: Main Camera at \\(0.00, 0.00", "show");
+            // A map of the same size is drawn on the same texture.
+            player.Mark();
+            robot.Type(Map);
+            player.Expect("Update map");
+            player.Mark();
+            player.Expect("show: Map at .* " + Regex.Match(cells, "texture #\\d+$").Value + "$", "show");
         }
     }
 
@@ -77,8 +84,10 @@ public class NavTests
         using (Running robot = Running.Robot())
         using (Running player = Connected(robot))
         {
-            robot.Type(Publish("robot_pose", Stamped("1", "0.5")));
+            // A status reply fits no subscriber; it is dropped and the pose after it still comes.
+            robot.Type("{\"op\": \"status\", \"level\": \"error\", \"msg\": \"bad op\"}", Publish("robot_pose", Stamped("1", "0.5")));
             player.Expect("show: Robot at \\(1.00, 0.50, 0.00\\)", "show");
+            Assert.False(player.Printed("OnError:"));
         }
     }
 
@@ -175,7 +184,7 @@ public class NavTests
             robot.Type("stop nav");
             player.Expect("MessageBox\\] 功能已经断开");
             player.Expect("MessageBox\\] 机器人功能断开");
-            player.Expect("show: Map at .* sprite on 3x2 \\(128, 128, 128, 255\\):6$", "show");
+            player.Expect("show: Map at .* sprite on 3x2 \\(128, 128, 128, 255\\):6 texture", "show");
             Assert.Matches(" sprite off", player.Expect("show: Goal at"));
             Assert.Matches(" line 0:", player.Expect("show: Path at"));
             Assert.Matches(" joystick hidden", player.Expect("show: Joystick at"));
@@ -188,6 +197,24 @@ public class NavTests
             player.Type("press disconnect");
             player.Expect("MessageBox\\] 功能已经断开");
             player.Expect("MessageBox\\] 功能已经连接");
+        }
+    }
+
+    [Fact]
+    public void RetriesAnUnreachableBridgeWithoutGatheringSockets()
+    {
+        // The launch is live but its bridge is on other ports, so each retry fails.
+        using (Running robot = Running.Robot("--launch nav --port 9091 --udp-port 9091"))
+        using (Running player = Running.Player("nav"))
+        {
+            player.Expect("Connecting to ROS");
+            int files = player.OpenFiles();
+            for (int i = 0; i < 3; i++)
+            {
+                player.Mark();
+                player.Expect("Connecting to ROS");
+            }
+            Assert.InRange(player.OpenFiles(), files - 1, files + 1);
         }
     }
 

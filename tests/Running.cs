@@ -73,6 +73,14 @@ public sealed class Running : IDisposable
         }
     }
 
+    /// <summary>
+    /// How many files and sockets the program holds open.
+    /// </summary>
+    public int OpenFiles()
+    {
+        return Directory.GetFileSystemEntries("/proc/" + process.Id + "/fd").Length;
+    }
+
     public bool Printed(string pattern)
     {
         return Find(new Regex(pattern)) != null;

@@ -24,6 +24,8 @@ namespace ROSBridgeLib
         WebSocket socket;
         /// <summary>Set once the ops that follow an open are sent.</summary>
         volatile bool open;
+        /// <summary>Set by Disconnect, which a socket still connecting cannot take at once.</summary>
+        volatile bool disconnected;
 
         /// <summary>host is like "ws://127.0.0.1".</summary>
         public ROSBridgeWebSocketConnection(string host, int port) => url = host + ":" + port;
@@ -53,6 +55,7 @@ namespace ROSBridgeLib
 
         public void Disconnect()
         {
+            disconnected = true;
             open = false;
             socket?.Close();
         }
@@ -92,6 +95,11 @@ namespace ROSBridgeLib
 
         void OnOpen()
         {
+            if (disconnected)
+            {
+                socket.Close();
+                return;
+            }
             foreach (Type t in publishers)
             {
                 SendOp(t, ROSBridgeMsg.Advertise);

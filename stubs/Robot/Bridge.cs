@@ -1,6 +1,7 @@
 // Robot stand-in: the robot's rosbridge, on a websocket and a UDP socket, relaying subscribe, advertise and publish ops.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -96,6 +97,12 @@ public static class Bridge
             Program.Print("publish " + topic + " " + msgText);
             Forward(topic, "{\"topic\": \"" + topic + "\", \"msg\": " + msgText + ", \"op\": \"publish\"}");
         }
+        else if (op == "status" && client == null)
+        {
+            // A status report, as rosbridge sends after a failed op, to every subscribed client.
+            Program.Print("status " + Text(root, "msg"));
+            Forward(null, text);
+        }
         else
         {
             Program.Print("op ignored: " + text);
@@ -103,14 +110,16 @@ public static class Bridge
     }
 
     /// <summary>
-    /// Sends text to the subscribers of topic, outside the lock so a slow client holds up no op.
+    /// Sends text to the subscribers of topic (of any topic if it is null), outside the lock so a
+    /// slow client holds up no op.
     /// </summary>
     static void Forward(string topic, string text)
     {
         List<object> clients;
         lock (gate)
         {
-            clients = subscribers.ContainsKey(topic) ? new List<object>(subscribers[topic]) : new List<object>();
+            clients = topic == null ? subscribers.Values.SelectMany(set => set).Distinct().ToList()
+                : subscribers.ContainsKey(topic) ? new List<object>(subscribers[topic]) : new List<object>();
         }
         byte[] bytes = Encoding.ASCII.GetBytes(text);
         WebSocketSessionManager sessions = server.WebSocketServices["/"].Sessions;

@@ -15,8 +15,12 @@ namespace UnityEngine
     public class Object
     {
         internal bool destroyed;
+        static int count;
+        readonly int id = ++count;
 
         public virtual string name { get; set; }
+
+        public int GetInstanceID() => id;
 
         static bool Alive(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
 
@@ -268,10 +272,11 @@ namespace UnityEngine
             Unload();
         }
 
-        /// <summary>Disables and destroys the whole scene, so the next one starts clean.</summary>
+        /// <summary>Disables and destroys the whole scene (OnDisable, then OnDestroy), so the next one starts clean.</summary>
         public static void Unload()
         {
             foreach (var c in all.ToArray().Where(c => c.awake && On(c) && !c.destroyed)) Send(c, "OnDisable");
+            foreach (var c in all.ToArray().Where(c => c.awake && !c.destroyed)) Send(c, "OnDestroy");
             foreach (var o in objects) o.destroyed = true;
             foreach (var c in all) c.destroyed = true;
             objects.Clear();

@@ -53,6 +53,8 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
 
         public void Play() => isPlaying = true;
+
+        public void Stop() => isPlaying = false;
     }
 
     /// <summary>A texture area drawn in the world.</summary>
