@@ -329,7 +329,7 @@ public class BaseLaunch : MonoBehaviour
                         // parsed and dropped.
                         if ("publish".Equals(op))
                         {
-                            lock ((object)parsedMessages)
+                            lock (parsedMessages)
                             {
 
                                 parsedMessages.Add(root);

@@ -138,7 +138,7 @@ public class BaseSubscriber : MonoBehaviour
         {
             if (parsed.Count > 0)
             {
-                msg = (ROSBridgeMsg)parsed[0];
+                msg = parsed[0];
                 parsed.RemoveAt(0);
             }
         }

@@ -15,14 +15,13 @@ public class CmdVelPublisher : BasePublisher {
     /// </summary>
     public TwistMsg PackageMsg(Vector2 inputVector)
     {
-        TwistMsg msg = new TwistMsg(
+        return new TwistMsg(
             new Vector3Msg(
-               (double)inputVector.y * 0.25,0,0
+               inputVector.y * 0.25,0,0
             ),
             new Vector3Msg(
-                0,0,(double)-inputVector.x * 0.4
+                0,0,-inputVector.x * 0.4
              )
             );
-        return msg;
     }
 }

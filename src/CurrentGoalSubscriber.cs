@@ -23,8 +23,7 @@ public class CurrentGoalSubscriber : BaseSubscriber
     }
     override public ROSBridgeMsg Parse(JSONNode msg)
     {
-        PoseStampedMsg currentGoalPose = new PoseStampedMsg(msg["msg"]);
-        return currentGoalPose;
+        return new PoseStampedMsg(msg["msg"]);
     }
     override public void OnMessage()
     {

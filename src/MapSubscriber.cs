@@ -47,8 +47,7 @@ public class MapSubscriber : BaseSubscriber
     }
     override public ROSBridgeMsg Parse(JSONNode msg)
     {
-        OccupancyGrid currentMap = new OccupancyGrid(msg["msg"]);
-        return currentMap;
+        return new OccupancyGrid(msg["msg"]);
     }
     override public void OnMessage()
     {

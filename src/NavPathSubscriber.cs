@@ -72,8 +72,7 @@ public class NavPathSubscriber : BaseSubscriber
     }
     override public ROSBridgeMsg Parse(JSONNode msg)
     {
-        PathMsg navPathTarget = new PathMsg(msg["msg"]);
-        return navPathTarget;
+        return new PathMsg(msg["msg"]);
     }
     override public void OnMessage()
     {

@@ -22,8 +22,7 @@ public class RobotposeSubscriber : BaseSubscriber {
     }
     override public ROSBridgeMsg Parse(JSONNode msg)
     {
-        PoseStampedMsg robotPose = new PoseStampedMsg(msg["msg"]);
-        return robotPose;
+        return new PoseStampedMsg(msg["msg"]);
     }
     override public void OnMessage()
     {

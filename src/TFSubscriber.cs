@@ -1,8 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using SimpleJSON;
-using Vector3=UnityEngine.Vector3;
-using Quaternion = UnityEngine.Quaternion;
 using ROSBridgeLib.geometry_msgs;
 /// <summary>
 /// Places scene Frame objects from tf transforms, keyed by frame_id.
@@ -29,8 +27,7 @@ public class TFSubscriber : BaseSubscriber
     }
     override public ROSBridgeMsg Parse(JSONNode msg)
     {
-        TransformsMsg tfmsg = new TransformsMsg(msg["msg"]);
-        return tfmsg;
+        return new TransformsMsg(msg["msg"]);
     }
     override public void OnMessage()
     {
@@ -54,10 +51,8 @@ public class TFSubscriber : BaseSubscriber
 
                 // The translation and rotation are applied in the parent's space, and the child's
                 // world pose is set directly.
-                Vector3 nextPosition = parentTransform.TransformPoint(transform.translation.ToVector3());
-                Quaternion nextRotation = parentTransform.rotation* transform.rotation.ToQuaternion();
-                childTransfrom.position = nextPosition;
-                childTransfrom.rotation = nextRotation;
+                childTransfrom.position = parentTransform.TransformPoint(transform.translation.ToVector3());
+                childTransfrom.rotation = parentTransform.rotation* transform.rotation.ToQuaternion();
             }
         }
     }
