@@ -156,9 +156,9 @@ public class BaseLaunch : MonoBehaviour
         lock (performanceInfo)
         {
             string performanceText = "";
-            foreach (DictionaryEntry num in performanceInfo)
+            foreach (DictionaryEntry entry in performanceInfo)
             {
-                performanceText += num.Key + "=" + num.Value + "\n";
+                performanceText += entry.Key + "=" + entry.Value + "\n";
             }
             performance.text = performanceText;
         }
@@ -299,10 +299,10 @@ public class BaseLaunch : MonoBehaviour
     {
         // Thread.Start passes a single object, so topic and interval arrive packed as { string,
         // float }.
-        object[] parasms = (object[])obj;
-        string topic = (string)parasms[0];
+        object[] parameters = (object[])obj;
+        string topic = (string)parameters[0];
         List<string> messageQueue = (List<string>)incomingMessages[topic];
-        float minParseInterval = (float)parasms[1];
+        float minParseInterval = (float)parameters[1];
         long updateParsedMessageTick = 0;
         while (true)
         {

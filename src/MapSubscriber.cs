@@ -69,13 +69,13 @@ public class MapSubscriber : BaseSubscriber
 
             // Occupancy value: -1 is unknown, 0 is free, and any other value, including partial
             // occupancy, counts as an obstacle.
-            int dataIndex = map.data[i];
+            int cellValue = map.data[i];
             Color32 gridColor;
-            if (dataIndex == -1)
+            if (cellValue == -1)
             {
                 gridColor = unknowColor;
             }
-            else if (dataIndex == 0)
+            else if (cellValue == 0)
             {
                 gridColor = walkableColor;
             }

@@ -17,9 +17,9 @@ public class NavLaunch : BaseLaunch
         NavGoalPublisher navGoalPublisher = (NavGoalPublisher)GetPublisher(typeof(NavGoalPublisher));
         if (robotSubscriber!=null&& navGoalPublisher!=null)
         {
-            Vector3 orientation = positionInMap - robotSubscriber.transform.localPosition;
+            Vector3 direction = positionInMap - robotSubscriber.transform.localPosition;
             // Yaw in degrees around z. A goal at (1,1) relative to the robot gives 45.
-            float angle = Mathf.Atan2(orientation.y, orientation.x) * Mathf.Rad2Deg;
+            float angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
             Publish(navGoalPublisher.topic, navGoalPublisher.PackageMsg(positionInMap, Quaternion.Euler(0, 0, angle)));
         }
     }

@@ -41,18 +41,18 @@ public class TFSubscriber : BaseSubscriber
 
     private void UpdateTransform(TransformsMsg transforms)
     {
-        foreach(TransformMsg transform in transforms.transforms){
+        foreach(TransformMsg transformMsg in transforms.transforms){
             if (frameTransforms == null) continue;
             // A frame id with no matching Frame returns null, so that transform is skipped.
-            Transform parentTransform = (Transform)frameTransforms[transform.frameId];
-            Transform childTransfrom = frameTransforms[transform.childFrameId] as Transform;
-            if (parentTransform != null && childTransfrom!=null)
+            Transform parentTransform = (Transform)frameTransforms[transformMsg.frameId];
+            Transform childTransform = frameTransforms[transformMsg.childFrameId] as Transform;
+            if (parentTransform != null && childTransform!=null)
             {
 
                 // The translation and rotation are applied in the parent's space, and the child's
                 // world pose is set directly.
-                childTransfrom.position = parentTransform.TransformPoint(transform.translation.ToVector3());
-                childTransfrom.rotation = parentTransform.rotation* transform.rotation.ToQuaternion();
+                childTransform.position = parentTransform.TransformPoint(transformMsg.translation.ToVector3());
+                childTransform.rotation = parentTransform.rotation* transformMsg.rotation.ToQuaternion();
             }
         }
     }
