@@ -147,7 +147,7 @@ public class BaseLaunch : MonoBehaviour
     }
 
     /// <summary>
-    /// Prints the running info about the uhm buh.
+    /// Prints the running info to the performance text.
     /// </summary>
     public void PrintPerformanceInfo()
     {
@@ -291,7 +291,7 @@ public class BaseLaunch : MonoBehaviour
     /// <summary>
     /// Parse incoming the messge that belong to the specific topic.
     /// Only json message with op=publish should be added to parsed message queue.
-    /// param is an obj because Thread:trat C# env, and it only accept object type parameters.
+    /// param is an object because Thread.Start only accepts an object parameter.
     /// </summary>
     /// <param name="obj">Objects, asume to be array of object</param>
     /// <returns>void</returns>
@@ -314,8 +314,7 @@ public class BaseLaunch : MonoBehaviour
                     messageNeedParse = messageQueue[0];
                     messageQueue.RemoveAt(0);
                 }
-                // Ticks / 10000 gives milliseconds; one tick is 100 ns.
-                long thisTick = System.DateTime.Now.Ticks / 10000;
+                long thisTick = System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                 // Messages that arrive within minParseInterval of the last parse are dequeued and
                 // discarded, not delayed. With 1000 ms, a 10 Hz topic keeps about one message per
                 // second.
@@ -343,7 +342,7 @@ public class BaseLaunch : MonoBehaviour
                     }
                     // The window is measured from the end of a parse, so a slow parse lengthens
                     // the gap.
-                    updateParsedMessageTick = System.DateTime.Now.Ticks / 10000;
+                    updateParsedMessageTick = System.DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 
                 }
             }

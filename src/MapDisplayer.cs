@@ -34,9 +34,8 @@ public class MapDisplayer : MonoBehaviour
             {
                 for (int jj = 0; jj < mapSize; jj++)
                 {
-                    // Rows are read from the far end (199 - ii) so the image is flipped the right
-                    // way up. This index assumes mapSize is 200.
-                    int value = mapData[199 - ii, jj];
+                    // Rows are read from the far end so the image is flipped the right way up.
+                    int value = mapData[mapSize - 1 - ii, jj];
 
                     // Only 100 (occupied, black) and 0 (free, grey) are drawn; any other value
                     // keeps the previous pixel colour.
