@@ -47,7 +47,6 @@ public class MapSuscribler : ROSBridgeSubscriber
                 return;
             }
         }
-        OccupancyGrid map = (OccupancyGrid)msg;
-        connector.OnGetMap(map);
+        connector.OnGetMap((OccupancyGrid)msg);
     }
 }

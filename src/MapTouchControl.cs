@@ -19,7 +19,7 @@ public class MapTouchControl : MonoBehaviour
     public void ChangeStepMinDuration()
     {
         stepMinDuration = slider.value;
-        Print("slider:" + (stepMinDuration));
+        Print("slider:" + stepMinDuration);
     }
 
     // Update is called once per frame
