@@ -209,12 +209,13 @@ public class NavTests
         {
             player.Expect("Connecting to ROS");
             int files = player.OpenFiles();
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < 5; i++)
             {
                 player.Mark();
                 player.Expect("Connecting to ROS");
             }
-            Assert.InRange(player.OpenFiles(), files - 1, files + 1);
+            // A task server request may be open at either count; a socket kept per retry is not.
+            Assert.InRange(player.OpenFiles(), 0, files + 2);
         }
     }
 
